@@ -36,7 +36,7 @@ namespace ScriptExecutor
             pause_keys = new List<byte>(PauseKeyBytes);
         }
 
-        internal ScriptExecutionForm(string entry_point, ExecParams ep)
+        internal ScriptExecutionForm(string entry_point, ExecParams ep = default(ExecParams))
         {
             InitializePauseKeys();
             try

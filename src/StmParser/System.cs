@@ -867,7 +867,7 @@ namespace ScriptExecutor
           n_pause_keys.Clear();
           n_pause_keys.AddRange(ktrs0.OrderBy(key => key));
           
-          UpdateKeyList.Invoke();
+          KeyList.Invoke(UpdateKeyList);
           
           PABCSystem.PABCSystem.Sleep(10);
           

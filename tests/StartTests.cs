@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using CompArgsData;
+using CompArgsData_implementation______;
+using MiscData;
+using SAC;
+using Xunit;
+
+public class StartTests
+{
+    /// <summary>
+    /// A library folder as Main browses it: lib/Games (a sub-library holding the script Snake) and
+    /// the script lib/Demo.
+    /// </summary>
+    static Lib MakeLib()
+    {
+        string lib = Path.Combine(Path.GetTempPath(), "sac-" + Guid.NewGuid().ToString("N"), "lib");
+        foreach (string dir in new[] { "Demo", "Games/Snake" })
+        {
+            Directory.CreateDirectory(Path.Combine(lib, dir));
+            File.WriteAllText(Path.Combine(lib, dir, "Main.sac"), "Output \"x\"");
+        }
+        return new Lib(lib, null);
+    }
+
+    static object Ask(Lib lib, string answers, out string shown)
+    {
+        var output = new StringWriter();
+        Console.SetIn(new StringReader(answers));
+        Console.SetOut(output);
+        object Result = lib.AskUser();
+        shown = output.ToString();
+        return Result;
+    }
+
+    [Fact]
+    public void BrowserGoesIntoLibrariesAndBack()
+    {
+        Lib root = MakeLib();
+        var games = (Lib)Ask(root, "GAMES\n", out string shown);
+        Assert.Contains("0: Games", shown);
+        Assert.Contains("1: Demo", shown);
+        Assert.Equal("Snake", ((ScriptFile)Ask(games, "0\n", out shown)).name);
+        Assert.Contains("-1: back", shown);
+        Assert.Same(root, Ask(games, "back\n", out shown));
+        Assert.Same(root, Ask(games, "-1\n", out shown));
+        Assert.Equal("Demo", ((ScriptFile)Ask(root, "1\n", out shown)).name);
+    }
+
+    [Fact]
+    public void BrowserAsksAgainAfterAWrongAnswer()
+    {
+        Lib root = MakeLib();
+        Assert.Equal("Demo", ((ScriptFile)Ask(root, "2\n-1\nback\nxyz\ndemo\n", out string shown)).name);
+        Assert.Contains("There is no entry 2", shown);
+        Assert.Contains("There is no entry -1", shown);
+        Assert.Contains("\"back\" is neither", shown);
+        Assert.Contains("\"xyz\" is neither", shown);
+    }
+
+    [Fact]
+    public void LaunchOptionsReachTheScript()
+    {
+        ExecParams ep = CompArgsData.CompArgsData.ParseArgs(new[] { "\"!debug\"", "!supr=true", "!lib_m=false" });
+        Assert.True(ep.debug && ep.SupprIO && !ep.lib_mode && !ep.help_conf);
+        var scr = new StmParser.Script(ScriptTests.Write("Sleep 1"), ep);
+        Assert.Equal(new[] { "Sleep 1 //Const" }, ScriptTests.Run(scr));
+    }
+
+    [Fact]
+    public void LaunchOptionErrors()
+    {
+        Assert.Throws<UndefinedCompArgNameException>(() => CompArgsData.CompArgsData.ParseArgs(new[] { "!bogus" }));
+        Assert.Throws<CannotParseBoolArgException>(() => CompArgsData.CompArgsData.ParseArgs(new[] { "!debug=yes" }));
+    }
+
+    [Fact]
+    public void OptionsDialogKeepsLineAndBoxesInStep()
+    {
+        ArgBox.All = new List<Tuple<string, ArgBox>>();
+        var seen = new List<object>();
+        ExecParams Result = default(ExecParams);
+        var ui = new Thread(() =>
+        {
+            // Acts as the user once the dialog runs; Run closes it whatever happened.
+            var timer = new System.Windows.Forms.Timer { Interval = 300 };
+            timer.Tick += (a, b) =>
+            {
+                timer.Stop();
+                ArgsHelpForm f = ArgBox.HelpForm;
+                try
+                {
+                    seen.Add(f.ResBox.Text);
+                    ArgBox.GetBox("!lib_m").Toggle.Checked = true;
+                    seen.Add(f.ResBox.Text);
+                    f.ResBox.Text += " !sup";
+                    seen.Add(ArgBox.GetBox("!supr").Toggle.Checked);
+                    f.ResBox.Text += "r";
+                    seen.Add(ArgBox.GetBox("!supr").Toggle.Checked);
+                }
+                catch (Exception e)
+                {
+                    seen.Add(e);
+                }
+                f.RunButton.PerformClick();
+            };
+            timer.Start();
+            Result = new ArgsHelpForm(new ExecParams { help_conf = true, debug = true }, "f.sac", "\"f.sac\" \"!conf\" \"!debug\"").Parameters;
+        });
+        ui.SetApartmentState(ApartmentState.STA);
+        ui.Start();
+        ui.Join();
+        Assert.Equal(new object[] { "\"f.sac\" \"!debug\"", "\"f.sac\" !debug !lib_m", false, true }, seen);
+        Assert.True(Result.debug && Result.lib_mode && Result.SupprIO && !Result.help_conf);
+    }
+}

@@ -32,10 +32,10 @@ public class ScriptTests
     [Fact]
     public void StatementsRunInOrderThenStop()
     {
-        Script scr = Load("// a comment\n\nOutput \"hi\" // says hi\r\nx=2\nOutput str(x*3)\nRandom r\nSleep 20\nSleep x*10\nOutput str(floor(r))");
+        Script scr = Load("// a comment\n\nOutput \"hi there\" // says hi\r\nX = 2\nOutput str(x * 3)\nRandom r\nSleep 20\nSleep x*10\nOutput str(floor(r))");
         bool stopped = false;
         scr.stoped += () => stopped = true;
-        Assert.Equal(new[] { "hi", "6", "0" }, Run(scr));
+        Assert.Equal(new[] { "hi there", "6", "0" }, Run(scr));
         Assert.True(stopped);
     }
 
@@ -53,7 +53,7 @@ public class ScriptTests
     [Fact]
     public void SngDefConstStandsForItsValueAndReadonlyIsWrittenByItsFile()
     {
-        Script scr = Load("!SngDef k=num:const=2*3\n!SngDef s=str:readonly\ns=\"x\"+str(k)\nOutput s\nOutput str(k)", true);
+        Script scr = Load("!SngDef K=num:const=2*3\n!SngDef s=str:readonly\ns=\"x\"+str(k)\nOutput s\nOutput str(k)", true);
         Assert.Equal(new[] { "s=\"x6\"", "Output str(s) //s:str", "Output \"6\" //Const", "x6", "6" }, Run(scr));
     }
 

@@ -65,8 +65,8 @@ public class StartTests
     {
         ExecParams ep = CompArgsData.CompArgsData.ParseArgs(new[] { "\"!debug\"", "!supr=true", "!lib_m=false" });
         Assert.True(ep.debug && ep.SupprIO && !ep.lib_mode && !ep.help_conf);
-        var scr = new StmParser.Script(ScriptTests.Write("Sleep 1"), ep);
-        Assert.Equal(new[] { "Sleep 1 //Const" }, ScriptTests.Run(scr));
+        var scr = new StmParser.Script(ScriptTests.Write("x=2\nSleep 2*3\nOutput str(x*3)"), ep);
+        Assert.Equal(new[] { "x=2", "Sleep 6 //Const", "Output str((x*3)) //x:num", "6" }, ScriptTests.Run(scr));
     }
 
     [Fact]

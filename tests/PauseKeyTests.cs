@@ -60,24 +60,33 @@ public class PauseKeyTests
         Hold(keys);
         Thread.Sleep(100);
         Hold("");
-        Thread.Sleep(400);
     }
 
-    static string State(PauseKeyController c) => (string)c.Form.Invoke(new Func<string>(() => (c.Running.Checked + " " + c.Output.Text.Replace("\n", " ")).Trim()));
+    /// <summary>
+    /// Waits up to 5 s for Running and the output to show expected, e.g. "True a".
+    /// </summary>
+    static void Expect(string expected, PauseKeyController c)
+    {
+        Func<string> state = () => (string)c.Form.Invoke(new Func<string>(() => (c.Running.Checked + " " + c.Output.Text.Replace("\n", " ")).Trim()));
+        for (int i = 0; i < 50 && state() != expected; i++)
+            Thread.Sleep(100);
+        Assert.Equal(expected, state());
+    }
 
     [Fact]
     public void PauseKeyResumesAndPauses()
     {
         PauseKeyController c = Start("Output \"a\"\nSleep 1000\nOutput \"b\"");
         Thread.Sleep(300);
-        Assert.Equal("False", State(c));
+        Expect("False", c);
         Press("192");
-        Assert.Equal("True a", State(c));
+        Expect("True a", c);
         Press("192");
-        Thread.Sleep(1000);
-        Assert.Equal("False a", State(c));
+        Expect("False a", c);
+        Thread.Sleep(1500);
+        Expect("False a", c);
         Press("192");
-        Assert.Equal("True a b", State(c));
+        Expect("True a b", c);
         c.Form.Invoke(new Action(c.Form.Close));
     }
 
@@ -92,11 +101,13 @@ public class PauseKeyTests
         Hold("17 65");
         Thread.Sleep(100);
         Hold("");
-        Thread.Sleep(300);
+        // Recording ends once all keys are up, and Set key is enabled again.
+        for (int i = 0; i < 50 && !c.SetKey.Enabled; i++)
+            Thread.Sleep(100);
         Assert.Equal(new byte[] { 17, 65 }, c.n_pause_keys);
         Assert.Equal("17 : ControlKey\n65 : A\n", c.KeyList.Text);
         Press("17 65");
-        Assert.Equal("True a", State(c));
+        Expect("True a", c);
         c.Form.Invoke(new Action(c.Form.Close));
     }
 }

@@ -53,7 +53,7 @@ namespace ExprParser
         /// <summary>
         /// Folds every node whose operands are all literals into a literal.
         /// </summary>
-        public virtual OptExprBase Optimize()
+        public OptExprBase Optimize()
         {
             OptExprBase Result = Map(a => a.Optimize());
             if (Result.Operands.Any() && Result.Operands.All(a => a is IOptLiteralExpr))

@@ -132,8 +132,6 @@ namespace StmParser
 
         public override IEnumerable<OptExprWrapper> GetAllExprs() => new OptExprWrapper[] { expr };
 
-        public override bool DoesRewriteVar(string vn) => vname == vn;
-
         public override void Save(BinaryWriter bw)
         {
             base.Save(bw);

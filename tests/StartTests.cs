@@ -76,21 +76,41 @@ public class StartTests
         Assert.Throws<CannotParseBoolArgException>(() => CompArgsData.CompArgsData.ParseArgs(new[] { "!debug=yes" }));
     }
 
+    /// <summary>
+    /// Opens the dialog on this thread and acts as the user once it runs; Run closes it whatever
+    /// happened.
+    /// </summary>
+    static ExecParams Dialog(ExecParams ep, string command, List<object> seen, Action<ArgsHelpForm> act)
+    {
+        var timer = new System.Windows.Forms.Timer { Interval = 300 };
+        timer.Tick += (a, b) =>
+        {
+            timer.Stop();
+            try
+            {
+                act(ArgBox.HelpForm);
+            }
+            catch (Exception e)
+            {
+                seen.Add(e);
+            }
+            ArgBox.HelpForm.RunButton.PerformClick();
+        };
+        timer.Start();
+        return new ArgsHelpForm(ep, "f.sac", command).Parameters;
+    }
+
     [Fact]
     public void OptionsDialogKeepsLineAndBoxesInStep()
     {
         ArgBox.All = new List<Tuple<string, ArgBox>>();
         var seen = new List<object>();
-        ExecParams Result = default(ExecParams);
+        ExecParams Result = default(ExecParams), again = default(ExecParams);
         var ui = new Thread(() =>
         {
-            // Acts as the user once the dialog runs; Run closes it whatever happened.
-            var timer = new System.Windows.Forms.Timer { Interval = 300 };
-            timer.Tick += (a, b) =>
+            try
             {
-                timer.Stop();
-                ArgsHelpForm f = ArgBox.HelpForm;
-                try
+                Result = Dialog(new ExecParams { help_conf = true, debug = true }, "\"f.sac\" \"!conf\" \"!debug\"", seen, f =>
                 {
                     seen.Add(f.ResBox.Text);
                     ArgBox.GetBox("!lib_m").Toggle.Checked = true;
@@ -99,20 +119,23 @@ public class StartTests
                     seen.Add(ArgBox.GetBox("!supr").Toggle.Checked);
                     f.ResBox.Text += "r";
                     seen.Add(ArgBox.GetBox("!supr").Toggle.Checked);
-                }
-                catch (Exception e)
-                {
-                    seen.Add(e);
-                }
-                f.RunButton.PerformClick();
-            };
-            timer.Start();
-            Result = new ArgsHelpForm(new ExecParams { help_conf = true, debug = true }, "f.sac", "\"f.sac\" \"!conf\" \"!debug\"").Parameters;
+                    // Deleting two options at once unticks both.
+                    f.ResBox.Text = "\"f.sac\" !debug";
+                    seen.Add(f.ResBox.Text);
+                });
+                // The dialog opens again in the same process.
+                again = Dialog(new ExecParams { help_conf = true, SupprIO = true }, "\"f.sac\" \"!conf\" \"!supr\"", seen, f => seen.Add(f.ResBox.Text));
+            }
+            catch (Exception e)
+            {
+                seen.Add(e);
+            }
         });
         ui.SetApartmentState(ApartmentState.STA);
         ui.Start();
         ui.Join();
-        Assert.Equal(new object[] { "\"f.sac\" \"!debug\"", "\"f.sac\" !debug !lib_m", false, true }, seen);
-        Assert.True(Result.debug && Result.lib_mode && Result.SupprIO && !Result.help_conf);
+        Assert.Equal(new object[] { "\"f.sac\" \"!debug\"", "\"f.sac\" !debug !lib_m", false, true, "\"f.sac\" !debug", "\"f.sac\" \"!supr\"" }, seen);
+        Assert.True(Result.debug && !Result.lib_mode && !Result.SupprIO && !Result.help_conf);
+        Assert.True(again.SupprIO && !again.debug);
     }
 }

@@ -298,7 +298,7 @@ namespace CompArgsData_implementation______
         public void OnRunClicked(object a, EventArgs b)
         {
             ArgBox.HelpForm = null;
-            ArgBox.All = null;
+            ArgBox.All = new List<Tuple<string,ArgBox>>();
             State.HelpForm.done = true;
             State.HelpForm.Close();
         }
@@ -320,7 +320,8 @@ namespace CompArgsData_implementation______
                 ResBoxChanging = true;
                 // Width is measured as one more 'W' than the text length, plus a 1/30 margin, so
                 // the text never scrolls.
-                State.HelpForm.ResBox.Size = State.HelpForm.ResBox.CreateGraphics().MeasureString(PABCSystem.PABCSystem.apn('W',State.HelpForm.ResBox.Text.Length + 1),State.HelpForm.ResBox.Font).ToSize();
+                using (var g = State.HelpForm.ResBox.CreateGraphics())
+                    State.HelpForm.ResBox.Size = g.MeasureString(PABCSystem.PABCSystem.apn('W',State.HelpForm.ResBox.Text.Length + 1),State.HelpForm.ResBox.Font).ToSize();
                 State.HelpForm.ResBox.Width = State.HelpForm.ResBox.Width + State.HelpForm.ResBox.Width / 30;
                 try
                 {
@@ -340,10 +341,12 @@ namespace CompArgsData_implementation______
                     // Parse errors from incomplete input are swallowed below; ticks then keep
                     // their previous state.
                     State.HelpForm.Parameters = CompArgsData.CompArgsData.ParseArgs(ExprParser_implementation______.ExprParser_implementation______.SmartSplit(State.HelpForm.ResBox.Text," ",-1).Skip(1));
-                    ArgBox.GetBox("!conf").Toggle.Checked = State.HelpForm.Parameters.help_conf;
-                    ArgBox.GetBox("!debug").Toggle.Checked = State.HelpForm.Parameters.debug;
-                    ArgBox.GetBox("!lib_m").Toggle.Checked = State.HelpForm.Parameters.lib_mode;
-                    ArgBox.GetBox("!supr").Toggle.Checked = State.HelpForm.Parameters.SupprIO;
+                    // A tick change rereads all boxes into Parameters, so ticks are set from a copy.
+                    var parsed = State.HelpForm.Parameters;
+                    ArgBox.GetBox("!conf").Toggle.Checked = parsed.help_conf;
+                    ArgBox.GetBox("!debug").Toggle.Checked = parsed.debug;
+                    ArgBox.GetBox("!lib_m").Toggle.Checked = parsed.lib_mode;
+                    ArgBox.GetBox("!supr").Toggle.Checked = parsed.SupprIO;
                     // Rewriting the text resets the caret to 0; it is moved to just after the last
                     // copy of the option being typed, or to the end if not found.
                     if (State.HelpForm.ResBox.SelectionStart == 0)

@@ -60,11 +60,13 @@ namespace ScriptExecutor
                 Controls.Add(controller.Output);
                 // The output box is sized to 80 by 30 characters of the monospaced font, measured
                 // from the width and height of one space and rounded up.
+                Graphics g = CreateGraphics();
                 controller.Output.Bounds = new Rectangle(
                     10, 10,
-                    PABCSystem.PABCSystem.Ceil(CreateGraphics().MeasureString(" ", controller.Output.Font).Width * 80),
-                    PABCSystem.PABCSystem.Ceil(CreateGraphics().MeasureString(" ", controller.Output.Font).Height * 30)
+                    PABCSystem.PABCSystem.Ceil(g.MeasureString(" ", controller.Output.Font).Width * 80),
+                    PABCSystem.PABCSystem.Ceil(g.MeasureString(" ", controller.Output.Font).Height * 30)
                 );
+                g.Dispose();
 
                 controller.Running = new CheckBox()
                 {

@@ -220,30 +220,6 @@ namespace CompArgsData
         {
         }
 
-        protected internal System.Windows.Forms.RichTextBox ResBoxAccess
-        {
-            get
-            {
-              	return ResBox;
-            }
-            set
-            {
-                ResBox = value;
-            }
-        }
-
-        protected internal System.Windows.Forms.Button RunButtonAccess
-        {
-            get
-            {
-              	return RunButton;
-            }
-            set
-            {
-                RunButton = value;
-            }
-        }
-
 	}
 
 }

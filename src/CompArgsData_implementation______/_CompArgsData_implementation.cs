@@ -81,18 +81,6 @@ namespace CompArgsData_implementation______
             return Result;
         }
 
-        internal static List<Tuple<string,ArgBox>> RegistryAccess
-        {
-            get
-            {
-                return All;
-            }
-            set
-            {
-                All = value;
-            }
-        }
-
         /// <summary>
         /// Places this box at row y and advances y by its height; max_x grows to the right edge of
         /// the value box.
@@ -169,54 +157,6 @@ namespace CompArgsData_implementation______
 
         static ArgBox()
         {
-        }
-
-        protected internal System.Windows.Forms.CheckBox ToggleAccess
-        {
-            get
-            {
-                return Toggle;
-            }
-            set
-            {
-                Toggle = value;
-            }
-        }
-
-        protected internal static CompArgsData.ArgsHelpForm HelpFormAccess
-        {
-            get
-            {
-                return HelpForm;
-            }
-            set
-            {
-                HelpForm = value;
-            }
-        }
-
-        protected internal System.Windows.Forms.TextBox ValueBoxAccess
-        {
-            get
-            {
-                return ValueBox;
-            }
-            set
-            {
-                ValueBox = value;
-            }
-        }
-
-        protected internal static List<Tuple<string,ArgBox>> RegistryProp
-        {
-            get
-            {
-                return All;
-            }
-            set
-            {
-                All = value;
-            }
         }
 
 	}

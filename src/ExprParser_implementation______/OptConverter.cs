@@ -272,22 +272,6 @@ namespace ExprParser_implementation______
             return Result;
         }
 
-        /// <summary>
-        /// FuncTypeTable and FuncTypeMap expose the same static table; replacing it through either
-        /// changes function lookup for all converters.
-        /// </summary>
-        public static Dictionary<string,Func<OptExprBase[],IOptFuncExpr>> FuncTypeTable
-        {
-            get
-            {
-                return FuncTypes;
-            }
-            set
-            {
-                FuncTypes = value;
-            }
-        }
-
         public static IOptFuncExpr CreateLengthFunc(OptExprBase[] a)
         {
             IOptFuncExpr Result;
@@ -349,18 +333,6 @@ namespace ExprParser_implementation______
             IOptFuncExpr Result;
             Result = new OptFunc_CutStr(a);
             return Result;
-        }
-
-        public static Dictionary<string,Func<OptExprBase[],IOptFuncExpr>> FuncTypeMap
-        {
-            get
-            {
-                return FuncTypes;
-            }
-            set
-            {
-                FuncTypes = value;
-            }
         }
 
 	}

@@ -235,13 +235,5 @@ namespace SAC
             SubLibs.Capacity = SubLibs.Count;
             Scripts.Capacity = Scripts.Count;
         }
-
-        internal string Name {set => name = value; get => name;}
-
-        internal Lib Parent {set => root = value; get => root;}
-
-        internal List<Lib> SubLibraries {set => SubLibs = value; get => SubLibs;}
-
-        internal List<ScriptFile> ScriptFiles {set => Scripts = value; get => Scripts;}
     }
 }

@@ -169,25 +169,5 @@ namespace ScriptExecutor
         {
             InitializePauseKeys();
         }
-
-        protected internal Script Script {set => ScriptRunner = value; get => ScriptRunner;}
-
-        protected internal Thread ScriptThread {set => ScriptWorker = value; get => ScriptWorker;}
-
-        protected internal Thread FormThread {set => form_thr = value; get => form_thr;}
-
-        protected internal List<byte> PauseKeys {set => pause_keys = value; get => pause_keys;}
-
-        protected internal Thread PauseThread {set => pause_thr = value; get => pause_thr;}
-
-        protected internal void HandleClosing(object sender, System.ComponentModel.CancelEventArgs e)
-        {
-            PABCSystem.PABCSystem.Halt();
-        }
-
-        protected internal bool IsNotLibSegment(string segment)
-        {
-            return segment.ToLower() != "lib";
-        }
     }
 }

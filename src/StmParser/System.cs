@@ -790,13 +790,13 @@ namespace ScriptExecutor
           }
           
           // Same two-phase press-then-release wait as above, now used to pause.
-          while (Form.pause_keys.Any(watcher.IsListedKeyAbsent) && Running.Checked)
+          while (Form.pause_keys.Any(watcher.IsKeyNotInHeldList) && Running.Checked)
           {
             PABCSystem.PABCSystem.Sleep(1);
             watcher.HeldKeys = pki.ToList();
           }
           
-          while (Form.pause_keys.Any(watcher.IsListedKeyHeld) && Running.Checked)
+          while (Form.pause_keys.Any(watcher.IsKeyInHeldList) && Running.Checked)
           {
             PABCSystem.PABCSystem.Sleep(1);
             watcher.HeldKeys = pki.ToList();
@@ -972,24 +972,6 @@ namespace ScriptExecutor
     
     public void InitWatcherDefaults()
     {
-    }
-    
-    public bool IsListedKeyHeld(byte a)
-    {
-        bool Result;
-        var b = a;
-        // IsListedKeyHeld and IsKeyInHeldList give the same result, as do IsListedKeyAbsent and
-        // IsKeyNotInHeldList. Each name is used by a different wait in RunPauseLoop.
-        Result = HeldKeys.Contains(b);
-        return Result;
-    }
-    
-    public bool IsListedKeyAbsent(byte a)
-    {
-        bool Result;
-        var b = a;
-        Result = !HeldKeys.Contains(b);
-        return Result;
     }
     
     public bool IsKeyInHeldList(byte a)

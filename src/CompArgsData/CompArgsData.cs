@@ -48,14 +48,8 @@ namespace CompArgsData
         :
         _CompArgException
 	{
-        public void InitUndefinedNameDefaults()
-        {
-          	return;
-        }
-
         protected internal UndefinedCompArgNameException()
         {
-            InitUndefinedNameDefaults();
           	return;
         }
 
@@ -65,14 +59,8 @@ namespace CompArgsData
         :
         _CompArgException
 	{
-        public void InitBoolParseDefaults()
-        {
-          	return;
-        }
-
         protected internal CannotParseBoolArgException()
         {
-            InitBoolParseDefaults();
           	return;
         }
 

@@ -64,11 +64,6 @@ namespace CompArgsData_implementation______
         internal static List<Tuple<string,ArgBox>> All =
             new List<Tuple<string,ArgBox>>();
 
-        public void InitBase()
-        {
-          	return;
-        }
-
         /// <summary>
         /// Returns the first box with that name; an unknown name makes Find return null and the
         /// Item2 access throws.
@@ -119,7 +114,6 @@ namespace CompArgsData_implementation______
 
         internal ArgBox(string name, string descr, bool active)
         {
-            InitBase();
             Toggle = new System.Windows.Forms.CheckBox();
             Toggle.Text = name;
             Toggle.AutoSize = true;
@@ -151,7 +145,6 @@ namespace CompArgsData_implementation______
 
         protected internal ArgBox()
         {
-            InitBase();
           	return;
         }
 
@@ -165,21 +158,14 @@ namespace CompArgsData_implementation______
         :
         ArgBox
 	{
-        public void InitSimple()
-        {
-          	return;
-        }
-
         internal SimpleArgBox(string name, string descr, bool active)
             :
             base(name, descr, active)
         {
-            InitSimple();
         }
 
         protected internal SimpleArgBox()
         {
-            InitSimple();
           	return;
         }
 
@@ -225,11 +211,6 @@ namespace CompArgsData_implementation______
 	{
         public CommandState State;
         public bool ResBoxChanging;
-
-        public void InitHandlers()
-        {
-          	return;
-        }
 
         /// <summary>
         /// Clears the shared statics so a later dialog registers a fresh set of boxes; done marks
@@ -335,11 +316,6 @@ namespace CompArgsData_implementation______
             rbox.Text = PABCSystem_implementation______.PABCSystem_implementation______.Remove(curr_pars,pars);
             State.HelpForm.ResBox.SelectionStart = State.HelpForm.ResBox.Text.Length;
           	return;
-        }
-
-        public HelpFormHandlers()
-        {
-            InitHandlers();
         }
 
         static HelpFormHandlers()

@@ -51,10 +51,6 @@ namespace SAC
     {
         public int CursorRow;
 
-        public void Reset()
-        {
-        }
-
         public void ClearLine()
         {
             Console.SetCursorPosition(0, CursorRow);
@@ -62,11 +58,6 @@ namespace SAC
             // last, then returns to the row start.
             PABCSystem.PABCSystem.Write(PABCSystem.PABCSystem.GetChar(' ', (Program.WH - CursorRow) * Program.WW - 1));
             Console.SetCursorPosition(0, CursorRow);
-        }
-
-        public ConsoleCursor()
-        {
-            Reset();
         }
     }
 

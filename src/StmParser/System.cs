@@ -23,10 +23,6 @@ namespace StmParser
     
     public int Milliseconds;
     
-    public void InitSleepDefaults()
-    {
-    }
-    
     internal void Calc(ExecutingContext ec)
     {
         // Sleeps on the calling thread, so the script is blocked for the whole span. A negative
@@ -36,7 +32,6 @@ namespace StmParser
     
     public OperConstSleep(int l, StmBlock bl)
     {
-        this.InitSleepDefaults();
         this.Milliseconds = l;
         this.bl = bl;
         this.scr = bl.scr;
@@ -78,7 +73,6 @@ namespace StmParser
     
     protected internal OperConstSleep()
     {
-      InitSleepDefaults();
     }
   }
 }
@@ -164,10 +158,6 @@ namespace StmParser
     
     public InputNValue Duration;
     
-    public void InitDurationDefaults()
-    {
-    }
-    
     internal void Calc(ExecutingContext ec)
     {
         // Runs after Duration's own calc step in GetCalc, so res already holds this run's value. A
@@ -179,14 +169,12 @@ namespace StmParser
     
     public OperSleep(StmBlock bl, string[] par)
     {
-        this.InitDurationDefaults();
         if (par.Length < 2) throw new InsufficientStmParamCount(bl.scr, 2, par);
         this.Duration = new DInputNValue(par[1]);
     }
     
     public OperSleep(InputNValue l, StmBlock bl)
     {
-        this.InitDurationDefaults();
         this.Duration = l;
         this.bl = bl;
         this.scr = bl.scr;
@@ -273,7 +261,6 @@ namespace StmParser
     
     protected internal OperSleep()
     {
-      InitDurationDefaults();
     }
   }
 }
@@ -396,10 +383,6 @@ namespace StmParser
     
     public InputSValue Value;
     
-    public void InitValueDefaults()
-    {
-    }
-    
     internal void Calc(ExecutingContext ec)
     {
         OutputHandler handler = ec.scr.otp;
@@ -411,14 +394,12 @@ namespace StmParser
     
     public OperOutput(StmBlock bl, string[] par)
     {
-        this.InitValueDefaults();
         if (par.Length < 2) throw new InsufficientStmParamCount(bl.scr, 2, par);
         this.Value = new DInputSValue(par[1]);
     }
     
     public OperOutput(InputSValue otp, StmBlock bl)
     {
-        this.InitValueDefaults();
         this.Value = otp;
         this.bl = bl;
         this.scr = bl.scr;
@@ -502,7 +483,6 @@ namespace StmParser
     
     protected internal OperOutput()
     {
-      InitValueDefaults();
     }
   }
 }
@@ -511,10 +491,6 @@ namespace StmParser
 {
   public sealed class DrctFRef : DrctStmBase
   {
-    
-    public void InitFileRefDefaults()
-    {
-    }
     
     /// <summary>
     /// Every argument after the directive name must fold to a literal. Each one is read as a file
@@ -536,11 +512,6 @@ namespace StmParser
             bl.scr.ReadFile(null, StmBase.ObjToStr(opw.GetRes()));
         }
     }
-    
-    public DrctFRef()
-    {
-      InitFileRefDefaults();
-    }
   }
 }
 
@@ -548,10 +519,6 @@ namespace StmParser
 {
   public sealed class DrctSngDef : DrctStmBase
   {
-    
-    public void InitSngDefDefaults()
-    {
-    }
     
     /// <summary>
     /// Expected form is name=type, optionally followed by :readonly or :const=expr. For example,
@@ -624,11 +591,6 @@ namespace StmParser
         bl.scr.AddSngDef(name, is_num, val_o, val_t, bl.fname);
     }
     
-    public DrctSngDef()
-    {
-      InitSngDefDefaults();
-    }
-    
     public static OptExprBase AsNumExpr(OptExprBase expr1)
     {
       OptExprBase Result;
@@ -661,10 +623,6 @@ namespace StmParser_implementation______
     
     public ExprStm ExprStatement;
     
-    public void InitMatcherDefaults()
-    {
-    }
-    
     public bool IsNotExprStatement(StmBase a)
     {
         bool Result;
@@ -673,11 +631,6 @@ namespace StmParser_implementation______
         // excluded.
         Result = !((object)stm == (object)ExprStatement);
         return Result;
-    }
-    
-    public ExprStmMatcher()
-    {
-      InitMatcherDefaults();
     }
   }
 }
@@ -688,10 +641,6 @@ namespace StmParser_implementation______
   {
     
     public StmBase Statement;
-    
-    public void InitRewriteDefaults()
-    {
-    }
     
     public bool RewritesVar(string a)
     {
@@ -707,11 +656,6 @@ namespace StmParser_implementation______
         var nexpr = a;
         Result = Tuple.Create<StmBase, OptExprWrapper>(Statement, nexpr);
         return Result;
-    }
-    
-    public StmRewriteContext()
-    {
-      InitRewriteDefaults();
     }
   }
 }
@@ -736,10 +680,6 @@ namespace ScriptExecutor
     public List<byte> n_pause_keys;
     
     public KeyListUpdateHandler UpdateKeyList;
-    
-    public void InitFormDefaults()
-    {
-    }
     
     /// <summary>
     /// Runs forever on its own thread. Each pass waits for the whole recorded combination to be
@@ -953,11 +893,6 @@ namespace ScriptExecutor
         // checking Running.
         Thread.CurrentThread.Suspend();
     }
-    
-    public PauseKeyController()
-    {
-      InitFormDefaults();
-    }
   }
 }
 
@@ -969,10 +904,6 @@ namespace ScriptExecutor
     public List<byte> HeldKeys;
 
     public PauseKeyController Owner;
-    
-    public void InitWatcherDefaults()
-    {
-    }
     
     public bool IsKeyInHeldList(byte a)
     {
@@ -988,11 +919,6 @@ namespace ScriptExecutor
         var b = a;
         Result = !HeldKeys.Contains(b);
         return Result;
-    }
-    
-    public PauseKeyWatcher()
-    {
-      InitWatcherDefaults();
     }
   }
 }

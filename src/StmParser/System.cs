@@ -66,8 +66,7 @@ namespace StmParser
     public override string ToString()
     {
         string Result;
-        string s = string.Format("Sleep {0} //Const", this.Milliseconds);
-        Result = s;
+        Result = string.Format("Sleep {0} //Const", this.Milliseconds);
         return Result;
     }
     
@@ -139,8 +138,7 @@ namespace StmParser
     public override string ToString()
     {
         string Result;
-        string s = string.Format("Output \"{0}\" //Const", this.Text);
-        Result = s;
+        Result = string.Format("Output \"{0}\" //Const", this.Text);
         return Result;
     }
     
@@ -191,7 +189,7 @@ namespace StmParser
         if (nl is SInputNValue)
         {
             int l = StmBase.NumToInt(null, nl.res);
-            if (l < 0) throw new InvalidSleepLengthException((Script)null, l);
+            if (l < 0) throw new InvalidSleepLengthException(null, l);
             Result = new OperConstSleep(l, this.bl);
         }
         
@@ -202,17 +200,15 @@ namespace StmParser
     
     public override StmBase Optimize(HashSet<string> nvn, HashSet<string> svn)
     {
-        OperSleep __ = this;
         StmBase Result;
-        Result = __.Simplify(__.Duration.Optimize(nvn, svn));
+        Result = Simplify(Duration.Optimize(nvn, svn));
         return Result;
     }
     
     public override StmBase FinalOptimize(HashSet<string> nvn, HashSet<string> svn, HashSet<string> ovn)
     {
-        OperSleep __ = this;
         StmBase Result;
-        Result = __.Simplify(__.Duration.FinalOptimize(nvn, svn, ovn));
+        Result = Simplify(Duration.FinalOptimize(nvn, svn, ovn));
         return Result;
     }
     
@@ -282,7 +278,7 @@ namespace StmParser
     
     internal void Calc(ExecutingContext ec)
     {
-        ec.SetVar(this.vname, (object)PABCSystem.PABCSystem.Random());
+        ec.SetVar(this.vname, PABCSystem.PABCSystem.Random());
     }
     
     public OperRandom(StmBlock bl, string[] par)
@@ -303,30 +299,27 @@ namespace StmParser
     /// </summary>
     public StmBase Simplify(HashSet<string> nvn, HashSet<string> svn, HashSet<string> ovn)
     {
-        OperRandom __ = this;
         StmBase Result;
-        Result = __;
-        nvn.Add(__.vname);
-        svn.Remove(__.vname);
+        Result = this;
+        nvn.Add(vname);
+        svn.Remove(vname);
         // Optimize passes null here, so only FinalOptimize updates ovn.
         if (ovn != null)
-            ovn.Remove(__.vname);
+            ovn.Remove(vname);
         return Result;
     }
     
     public override StmBase Optimize(HashSet<string> nvn, HashSet<string> svn)
     {
-        OperRandom __ = this;
         StmBase Result;
-        Result = __.Simplify(nvn, svn, null);
+        Result = Simplify(nvn, svn, null);
         return Result;
     }
     
     public override StmBase FinalOptimize(HashSet<string> nvn, HashSet<string> svn, HashSet<string> ovn)
     {
-        OperRandom __ = this;
         StmBase Result;
-        Result = __.Simplify(nvn, svn, ovn);
+        Result = Simplify(nvn, svn, ovn);
         return Result;
     }
     
@@ -364,8 +357,7 @@ namespace StmParser
     public override string ToString()
     {
         string Result;
-        string s = string.Format("Random {0} //Const", vname);
-        Result = s;
+        Result = string.Format("Random {0} //Const", vname);
         return Result;
     }
     
@@ -424,17 +416,15 @@ namespace StmParser
     
     public override StmBase Optimize(HashSet<string> nvn, HashSet<string> svn)
     {
-        OperOutput __ = this;
         StmBase Result;
-        Result = __.Simplify(__.Value.Optimize(nvn, svn));
+        Result = Simplify(Value.Optimize(nvn, svn));
         return Result;
     }
     
     public override StmBase FinalOptimize(HashSet<string> nvn, HashSet<string> svn, HashSet<string> ovn)
     {
-        OperOutput __ = this;
         StmBase Result;
-        Result = __.Simplify(__.Value.FinalOptimize(nvn, svn, ovn));
+        Result = Simplify(Value.FinalOptimize(nvn, svn, ovn));
         return Result;
     }
     
@@ -502,7 +492,7 @@ namespace StmParser
         foreach (string s in par.Skip(1))
         {
             OptExprBase opw = OptExprWrapper.FromExpr(Expr.FromString(s), null).GetMain();
-            opw = opw.Optimize() as OptExprBase;
+            opw = opw.Optimize();
             
             // A non-literal argument, such as one that uses a variable, stops the include with an
             // exception.
@@ -594,10 +584,9 @@ namespace StmParser
     public static OptExprBase AsNumExpr(OptExprBase expr1)
     {
       OptExprBase Result;
-      var other_t = expr1;
       // A definitely non-numeric expression makes this throw VarDefOtherTException through
       // ThrowVarDefOtherType.
-      Result = OptExprBase.AsDefinitelyNumExpr(other_t, ThrowVarDefOtherType);
+      Result = OptExprBase.AsDefinitelyNumExpr(expr1, ThrowVarDefOtherType);
       return Result;
     }
     
@@ -609,8 +598,7 @@ namespace StmParser
     public static OptExprBase AsStrExpr(OptExprBase expr1)
     {
       OptExprBase Result;
-      var other_t = expr1;
-      Result = OptExprBase.AsStrExpr(other_t);
+      Result = OptExprBase.AsStrExpr(expr1);
       return Result;
     }
   }
@@ -626,10 +614,9 @@ namespace StmParser_implementation______
     public bool IsNotExprStatement(StmBase a)
     {
         bool Result;
-        StmBase stm = a;
         // Compares by reference, not by value, so only the exact ExprStatement instance is
         // excluded.
-        Result = !((object)stm == (object)ExprStatement);
+        Result = a != ExprStatement;
         return Result;
     }
   }
@@ -645,16 +632,14 @@ namespace StmParser_implementation______
     public bool RewritesVar(string a)
     {
         bool Result;
-        string vn = a;
-        Result = Statement.DoesRewriteVar(vn);
+        Result = Statement.DoesRewriteVar(a);
         return Result;
     }
     
     public Tuple<StmBase, OptExprWrapper> CreatePair(OptExprWrapper a)
     {
         Tuple<StmBase, OptExprWrapper> Result;
-        var nexpr = a;
-        Result = Tuple.Create<StmBase, OptExprWrapper>(Statement, nexpr);
+        Result = Tuple.Create<StmBase, OptExprWrapper>(Statement, a);
         return Result;
     }
   }
@@ -753,7 +738,7 @@ namespace ScriptExecutor
           } catch (Exception e) {
             // Any failure in the loop prints the exception, waits for Enter, and ends the whole
             // program.
-            PABCSystem.PABCSystem.Writeln((object)e);
+            PABCSystem.PABCSystem.Writeln(e);
             PABCSystem.PABCSystem.Readln();
             PABCSystem.PABCSystem.Halt();
           }
@@ -762,9 +747,6 @@ namespace ScriptExecutor
     
     public void SetKeyClick(object a, EventArgs b)
     {
-        object sender = a;
-        EventArgs e = b;
-        
         // Work runs on a new thread so the UI stays responsive while the key state is polled. When
         // SetKey is already disabled, a click does nothing.
         Thread thr = new Thread(() => {
@@ -826,8 +808,6 @@ namespace ScriptExecutor
     
     public void RunningToggled(object a, EventArgs b)
     {
-        object sender = a;
-        EventArgs e = b;
         // Ignored while Running is disabled, as it is during key recording, so changes made then
         // do not suspend or resume the worker.
         if (Running.Enabled)
@@ -852,7 +832,7 @@ namespace ScriptExecutor
           
           Form.ScriptRunner.Execute();
         } catch (Exception e) {
-          PABCSystem.PABCSystem.Writeln((object)e);
+          PABCSystem.PABCSystem.Writeln(e);
           PABCSystem.PABCSystem.Readln();
           PABCSystem.PABCSystem.Halt();
         }
@@ -908,16 +888,14 @@ namespace ScriptExecutor
     public bool IsKeyInHeldList(byte a)
     {
         bool Result;
-        var b = a;
-        Result = HeldKeys.Contains(b);
+        Result = HeldKeys.Contains(a);
         return Result;
     }
     
     public bool IsKeyNotInHeldList(byte a)
     {
         bool Result;
-        var b = a;
-        Result = !HeldKeys.Contains(b);
+        Result = !HeldKeys.Contains(a);
         return Result;
     }
   }

@@ -149,15 +149,14 @@ namespace CompArgsData
         /// </summary>
         internal void ResetPos(int w,int h)
         {
-            var frm = this;
             ResBox.Left = 10;
             ResBox.Top = h;
             RunButton.Left = ResBox.Right + 10;
             RunButton.Top = ResBox.Top;
             // The difference between Width and ClientSize.Width adds the border thickness so the
             // client area fits the controls.
-            this.Width = PABCSystem.PABCSystem.Max(w,RunButton.Right + 10 + (frm.Width - frm.ClientSize.Width));
-            this.Height = h + ResBox.Height + 10 + (frm.Height - frm.ClientSize.Height);
+            this.Width = PABCSystem.PABCSystem.Max(w,RunButton.Right + 10 + (Width - ClientSize.Width));
+            this.Height = h + ResBox.Height + 10 + (Height - ClientSize.Height);
           	return;
         }
 

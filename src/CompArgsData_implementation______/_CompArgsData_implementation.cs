@@ -35,8 +35,7 @@ namespace CompArgsData_implementation______
         public bool MatchesName(Tuple<string, ArgBox> a)
         {
             bool Result;
-            var t = a;
-            Result = t.Item1 == name;
+            Result = a.Item1 == name;
             return Result;
         }
 
@@ -306,14 +305,10 @@ namespace CompArgsData_implementation______
 
         public void OnFormLoad(object a, EventArgs b)
         {
-            var rbox = State.HelpForm.ResBox;
-            var curr_pars = State.curr_command;
-            var pars = new string[0];
-            System.Array.Resize(ref pars,1);
             // Strips a quoted "!conf" from the incoming command so the dialog never opens with the
             // config option already present.
-            pars[0] = " \"!conf\"";
-            rbox.Text = PABCSystem_implementation______.PABCSystem_implementation______.Remove(curr_pars,pars);
+            var pars = new string[] { " \"!conf\"" };
+            State.HelpForm.ResBox.Text = PABCSystem_implementation______.PABCSystem_implementation______.Remove(State.curr_command,pars);
             State.HelpForm.ResBox.SelectionStart = State.HelpForm.ResBox.Text.Length;
           	return;
         }

@@ -151,11 +151,11 @@ namespace ScriptExecutor
                 pause_thr.Start();
                 Application.Run(this);
             }
-            catch (Exception l)
+            catch (Exception e)
             {
                 // Any setup failure is printed and the program waits for Enter before exiting, so
                 // the message can be read.
-                PABCSystem.PABCSystem.Writeln(l);
+                PABCSystem.PABCSystem.Writeln(e);
                 PABCSystem.PABCSystem.Readln();
                 PABCSystem.PABCSystem.Halt();
             }

@@ -558,16 +558,16 @@ namespace StmParser
             
             Expr expr = Expr.FromString(nv[1]);
             
-            OptExprWrapper expr1;
+            OptExprWrapper opt_expr;
             if (is_num)
-                expr1 = OptExprWrapper.FromExpr(expr, AsNumExpr);
+                opt_expr = OptExprWrapper.FromExpr(expr, AsNumExpr);
             else
-                expr1 = OptExprWrapper.FromExpr(expr, AsStrExpr);
+                opt_expr = OptExprWrapper.FromExpr(expr, AsStrExpr);
             
             // Constants defined earlier are substituted first, so an expression built from them
             // can still fold to a literal below.
-            bl.scr.ReplaceAllConstsFor(expr1);
-            OptExprBase res = expr1.Optimize(new HashSet<string>(), new HashSet<string>()).GetMain();
+            bl.scr.ReplaceAllConstsFor(opt_expr);
+            OptExprBase res = opt_expr.Optimize(new HashSet<string>(), new HashSet<string>()).GetMain();
             
             // Anything that does not fold to a literal, such as a reference to a normal variable,
             // is rejected.
@@ -581,12 +581,12 @@ namespace StmParser
         bl.scr.AddSngDef(name, is_num, val_o, val_t, bl.fname);
     }
     
-    public static OptExprBase AsNumExpr(OptExprBase expr1)
+    public static OptExprBase AsNumExpr(OptExprBase e)
     {
       OptExprBase Result;
       // A definitely non-numeric expression makes this throw VarDefOtherTException through
       // ThrowVarDefOtherType.
-      Result = OptExprBase.AsDefinitelyNumExpr(expr1, ThrowVarDefOtherType);
+      Result = OptExprBase.AsDefinitelyNumExpr(e, ThrowVarDefOtherType);
       return Result;
     }
     
@@ -595,10 +595,10 @@ namespace StmParser
       throw new VarDefOtherTException(null);
     }
     
-    public static OptExprBase AsStrExpr(OptExprBase expr1)
+    public static OptExprBase AsStrExpr(OptExprBase e)
     {
       OptExprBase Result;
-      Result = OptExprBase.AsStrExpr(expr1);
+      Result = OptExprBase.AsStrExpr(e);
       return Result;
     }
   }
@@ -684,7 +684,7 @@ namespace ScriptExecutor
           
           // The query is lazy, so every Any or ToList call polls all 256 key codes again. A code
           // counts as held when the high bit 128 of its state is set.
-          IEnumerable<byte> pki = Enumerable.Range(0, 256)
+          IEnumerable<byte> held_keys = Enumerable.Range(0, 256)
             .Select(i => (byte)i)
             .Where(key => (NGetKeyState.Invoke(key) & 128) == 128);
           
@@ -693,7 +693,7 @@ namespace ScriptExecutor
           while (Form.pause_keys.Any(watcher.IsKeyNotInHeldList) && !Running.Checked)
           {
             PABCSystem.PABCSystem.Sleep(1);
-            watcher.HeldKeys = pki.ToList();
+            watcher.HeldKeys = held_keys.ToList();
           }
           
           // Stays in this loop until all pause keys are released, so the action fires on release
@@ -701,7 +701,7 @@ namespace ScriptExecutor
           while (Form.pause_keys.Any(watcher.IsKeyInHeldList) && !Running.Checked)
           {
             PABCSystem.PABCSystem.Sleep(1);
-            watcher.HeldKeys = pki.ToList();
+            watcher.HeldKeys = held_keys.ToList();
           }
           
           if (!Running.Checked)
@@ -718,13 +718,13 @@ namespace ScriptExecutor
           while (Form.pause_keys.Any(watcher.IsKeyNotInHeldList) && Running.Checked)
           {
             PABCSystem.PABCSystem.Sleep(1);
-            watcher.HeldKeys = pki.ToList();
+            watcher.HeldKeys = held_keys.ToList();
           }
           
           while (Form.pause_keys.Any(watcher.IsKeyInHeldList) && Running.Checked)
           {
             PABCSystem.PABCSystem.Sleep(1);
-            watcher.HeldKeys = pki.ToList();
+            watcher.HeldKeys = held_keys.ToList();
           }
           
           if (Running.Checked)
@@ -760,40 +760,40 @@ namespace ScriptExecutor
         // not toggle the script.
         Form.pause_thr.Suspend();
         
-        IEnumerable<byte> pki = Enumerable.Range(0, 256)
+        IEnumerable<byte> held_keys = Enumerable.Range(0, 256)
           .Select(i => (byte)i)
           .Where(key => (NGetKeyState.Invoke(key) & 128) == 128);
         
         // First waits until no key is held, so keys still down from the click are not recorded.
-        while (pki.Any())
+        while (held_keys.Any())
         {
           PABCSystem.PABCSystem.Sleep(1);
         }
         
         // Then waits for the first key to go down.
-        while (!pki.Any())
+        while (!held_keys.Any())
         {
           PABCSystem.PABCSystem.Sleep(1);
         }
         
-        var ktrs = pki.ToList();
+        var held = held_keys.ToList();
         
-        var ktrs0 = new HashSet<byte>();
+        var recorded = new HashSet<byte>();
         // Keys accumulate while any key is held: every key pressed during the gesture is kept even
         // if it is released early. The list is sorted and shown every 10 ms, and recording ends
         // once all keys are up.
-        while (ktrs.Any())
+        while (held.Any())
         {
-          ktrs0.UnionWith(ktrs);
+          recorded.UnionWith(held);
           
           n_pause_keys.Clear();
-          n_pause_keys.AddRange(ktrs0.OrderBy(key => key));
+          n_pause_keys.AddRange(recorded.OrderBy(key => key));
           
           KeyList.Invoke(UpdateKeyList);
           
           PABCSystem.PABCSystem.Sleep(10);
           
-          ktrs = pki.ToList();
+          held = held_keys.ToList();
         }
         
         Form.pause_thr.Resume();

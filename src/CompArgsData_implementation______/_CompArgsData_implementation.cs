@@ -135,7 +135,7 @@ namespace CompArgsData_implementation______
             System.Windows.Forms.ToolTip tip = new System.Windows.Forms.ToolTip();
             // Shows the description at once and keeps it up for the longest delay ToolTip accepts.
             tip.AutomaticDelay = 0;
-            tip.AutoPopDelay = 32767;
+            tip.AutoPopDelay = short.MaxValue;
             tip.SetToolTip(ValueBox,descr);
             // Registration order is the display order used by UpdatePosAll.
             PABCSystem_implementation______.PABCSystem_implementation______.apr(All,Tuple.Create(name,this));

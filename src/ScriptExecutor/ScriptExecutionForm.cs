@@ -31,7 +31,7 @@ namespace ScriptExecutor
             // PauseKeyBytes is static, so every form shares it; resizing to one element drops any
             // keys a previous form held, leaving the single default key code 192.
             Array.Resize(ref PauseKeyBytes, 1);
-            PauseKeyBytes[0] = 192;
+            PauseKeyBytes[0] = (byte)Keys.Oemtilde;
             // The list is a copy, so later edits to pause_keys do not change PauseKeyBytes.
             pause_keys = new List<byte>(PauseKeyBytes);
         }
